@@ -1,0 +1,8 @@
+namespace FENLEVIA.UI.Web.ViewModels
+{
+    public class MetaData
+    {
+        public int TotalCount { get; set; }
+        public SearchRequest Page { get; set; } = new();
+    }
+}
