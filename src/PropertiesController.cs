@@ -89,9 +89,9 @@ namespace FENLEVIA.UI.Web.Controllers
             var priceCurrency = searchRequest.Filters?.FirstOrDefault(x => x.Field == "priceCurrency");
             var price = searchRequest.Filters?.FirstOrDefault(x => x.Field == "price");
 
-            // Price applies only when a currency filter is present and price has exactly two
+            // Price applies only when a currency filter has a value and price has exactly two
             // values. Only the first currency value is used.
-            if (priceCurrency is not null && priceCurrency.Values is not null && price is not null && price.Values is not null && price.Values.Count() == 2)
+            if (priceCurrency is not null && priceCurrency.Values is not null && priceCurrency.Values.Count() > 0 && price is not null && price.Values is not null && price.Values.Count() == 2)
             {
                 var currency = priceCurrency.Values.First();
                 // The bounds are sorted, so their order in the request doesn't matter.

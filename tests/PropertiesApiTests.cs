@@ -98,11 +98,12 @@ namespace FENLEVIA.UI.Web.Tests
         }
 
         [Fact]
-        public async Task PriceBoundsAreSortedAndDroppedWhenOneFailsToParse()
+        public async Task PriceBoundsAreSortedAndDroppedWhenOneFailsToParseOrNoCurrencyIsGiven()
         {
             Assert.Equal(new[] { 11, 8, 6, 3, 1 }, (await Filtered(Filter("priceCurrency", "USD"), Filter("price", "500000", "100000"))).Ids);
             Assert.Equal(0, (await Filtered(Filter("priceCurrency", "EUR"), Filter("price", "100000", "500000"))).TotalCount);
             Assert.Equal(12, (await Filtered(Filter("priceCurrency", "USD"), Filter("price", "cheap", "500000"))).TotalCount);
+            Assert.Equal(12, (await Filtered(Filter("priceCurrency"), Filter("price", "100000", "500000"))).TotalCount);
         }
 
         [Fact]
