@@ -158,7 +158,7 @@ namespace FENLEVIA.UI.Web.Controllers
             var totalCount = await query.CountAsync();
             // A missing skip or limit defaults to 0 and 10.
             var skip = searchRequest.Skip.HasValue ? searchRequest.Skip.Value : 0;
-            var limt = searchRequest.Limit.HasValue ? searchRequest.Limit.Value : 10;
+            var limit = searchRequest.Limit.HasValue ? searchRequest.Limit.Value : 10;
 
             // ORDER - PAGINATION
             IQueryable<Property> orderBy;
@@ -168,11 +168,11 @@ namespace FENLEVIA.UI.Web.Controllers
                 // Only a name matched by FindSortProperty reaches this dynamic sort string, and it
                 // uses the property's declared spelling. Direction must be exactly "ASC" or
                 // "DESC"; any other casing falls back to the default order.
-                orderBy = query.OrderBy(sortProperty.Name + (searchRequest.Direction == "DESC" ? " descending" : string.Empty)).Skip(skip).Take(limt);
+                orderBy = query.OrderBy(sortProperty.Name + (searchRequest.Direction == "DESC" ? " descending" : string.Empty)).Skip(skip).Take(limit);
             }
             else
             {
-                orderBy = query.OrderByDescending(x => x.DeletedAt).Skip(skip).Take(limt);
+                orderBy = query.OrderByDescending(x => x.DeletedAt).Skip(skip).Take(limit);
             }
 
             var envelope = new ResponseEnvelope
