@@ -81,7 +81,7 @@ namespace FENLEVIA.UI.Web.Controllers
             {
                 // Non-numeric values are dropped. If none parse, the list is empty and no listing
                 // matches.
-                var intLocations = location.Values.Where(x => int.TryParse(x, out var n)).Select(x => int.Parse(x)).ToList();
+                var intLocations = location.Values.Where(x => int.TryParse(x, out _)).Select(x => int.Parse(x)).ToList();
                 query = query.Where(x => intLocations.Contains(x.LocationId));
             }
 
@@ -97,7 +97,7 @@ namespace FENLEVIA.UI.Web.Controllers
                 // The bounds are sorted, so their order in the request doesn't matter.
                 // ["500000","100000"] gives from 100000 to 500000, both inclusive. Parsing uses
                 // the current culture.
-                var numbers = price.Values.Where(x => double.TryParse(x, out var n)).Select(x => double.Parse(x)).OrderBy(x => x);
+                var numbers = price.Values.Where(x => double.TryParse(x, out _)).Select(x => double.Parse(x)).OrderBy(x => x);
 
                 // If either price value fails to parse, the price filter is dropped entirely.
                 if (numbers.Count() == 2)
@@ -126,7 +126,7 @@ namespace FENLEVIA.UI.Web.Controllers
             var roomAmount = searchRequest.Filters?.FirstOrDefault(x => x.Field == "room_amount");
             if (roomAmount is not null && roomAmount.Values is not null && roomAmount.Values.Count() > 0)
             {
-                var intRooms = roomAmount.Values.Where(x => int.TryParse(x, out var n)).Select(x => int.Parse(x));
+                var intRooms = roomAmount.Values.Where(x => int.TryParse(x, out _)).Select(x => int.Parse(x));
 
                 // A requested 5 also means "5 or more": ["2","5"] matches 2, 5 and 7 rooms.
                 if (intRooms.Contains(5))
@@ -145,7 +145,7 @@ namespace FENLEVIA.UI.Web.Controllers
             {
                 // Non-numeric type ids are dropped the same way. An all-invalid list matches
                 // nothing.
-                var types = type.Values.Where(x => int.TryParse(x, out var n)).Select(x => int.Parse(x)).ToList();
+                var types = type.Values.Where(x => int.TryParse(x, out _)).Select(x => int.Parse(x)).ToList();
                 query = query.Where(x => types.Contains(x.PropertyTypeId));
             }
 
